@@ -247,10 +247,8 @@ namespace ObdeTor
                     // If construction failed, the inner camera is null, and the resulting
                     // exception is caught below, giving null.
                     Luxand.FSDK.CImage g = c.GrabFrame();
-                    // The returned image copies only the size and handle. Its own inner engine
-                    // image comes from the parameterless constructor, so ToCLRImage on it converts
-                    // that inner image, not the grabbed frame.
-                    return new CImage() { Width = g.Width, Height = g.Height, ImageHandle = g.ImageHandle };
+                    // The returned image wraps the grabbed frame's engine image by its handle.
+                    return new CImage(g.ImageHandle);
                 }
                 catch (Exception /*ex*/)
                 {
