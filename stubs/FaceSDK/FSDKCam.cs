@@ -127,11 +127,12 @@ namespace Luxand
 
         public static int GetCameraListEx(out string[] CameraNameList, out string[] CameraDevicePathList, out int CameraCount)
         {
-            var found = Activated ? Cameras() : new DirectoryInfo[0];
+            bool activated = Activated;
+            var found = activated ? Cameras() : new DirectoryInfo[0];
             CameraNameList = found.Select(d => d.Name).ToArray();
             CameraDevicePathList = found.Select(d => d.FullName).ToArray();
             CameraCount = found.Length;
-            return Activated ? FSDK.FSDKE_OK : FSDK.FSDKE_NOT_ACTIVATED;
+            return activated ? FSDK.FSDKE_OK : FSDK.FSDKE_NOT_ACTIVATED;
         }
 
         public static int GetVideoFormatList(ref string CameraName, out VideoFormatInfo[] VideoFormatList, out int VideoFormatCount)
