@@ -387,23 +387,27 @@ namespace ObdeTor
         #region Helpers
 
         /// <summary>
-        /// Runs whenever the runtime cannot find an assembly by normal probing, for any requested
-        /// name. The requested name in args is never checked, so every failed resolution answers
-        /// with the same embedded FaceSDK assembly, or null if anything here throws.
+        /// Runs whenever the runtime cannot find an assembly by normal probing. A request for
+        /// FaceSDK is answered with the embedded FaceSDK assembly; any other name, or anything
+        /// here throwing, gives null.
         /// </summary>
         private static System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             try
             {
+                if (new System.Reflection.AssemblyName(args.Name).Name != "FaceSDK")
+                    return null;
                 var assemblyName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
                 var resourceNames = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceNames();
+                // The engine is written to a temporary file once; later resolutions load that file.
+                if (resourceName != null)
+                    return System.Reflection.Assembly.LoadFrom(resourceName);
 
                 using (var resourceStream = System.Reflection.Assembly.GetExecutingAssembly()
                    .GetManifestResourceStream("ObdeTor.FaceSDK.dll"))
                 {
-                    // Each call creates a new temporary file and overwrites the static path, so
-                    // repeated resolutions leave earlier copies on disk. The path must stay valid
-                    // after return because LoadFrom reads the assembly from that file.
+                    // The path must stay valid after return because LoadFrom reads the assembly
+                    // from that file.
                     resourceName = Path.GetTempFileName();
                     FileStream fileStream = new FileStream(resourceName, FileMode.Create);
 

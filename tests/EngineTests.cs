@@ -95,6 +95,7 @@ namespace ObdeTor.Tests
             Assert.Equal(FSDKE_NOT_ACTIVATED, engine.RefusedInitialize);
             Assert.Equal(FSDKE_NOT_ACTIVATED, engine.RefusedLoad);
             Assert.Equal(FSDKE_OK, InitializeLibrary());
+            Assert.Throws<FileNotFoundException>(() => Assembly.Load("NoSuchAssembly"));
         }
 
         [Fact]
