@@ -397,8 +397,6 @@ namespace ObdeTor
             {
                 if (new System.Reflection.AssemblyName(args.Name).Name != "FaceSDK")
                     return null;
-                var assemblyName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
-                var resourceNames = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceNames();
                 // The engine is written to a temporary file once; later resolutions load that file.
                 if (resourceName != null)
                     return System.Reflection.Assembly.LoadFrom(resourceName);
