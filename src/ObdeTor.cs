@@ -398,30 +398,30 @@ namespace ObdeTor
                 if (new System.Reflection.AssemblyName(args.Name).Name != "FaceSDK")
                     return null;
                 // The engine is written to a temporary file once; later resolutions load that file.
-                if (resourceName != null)
-                    return System.Reflection.Assembly.LoadFrom(resourceName);
+                if (engineAssemblyPath != null)
+                    return System.Reflection.Assembly.LoadFrom(engineAssemblyPath);
 
                 using (var resourceStream = System.Reflection.Assembly.GetExecutingAssembly()
                    .GetManifestResourceStream("ObdeTor.FaceSDK.dll"))
                 {
                     // The path must stay valid after return because LoadFrom reads the assembly
                     // from that file.
-                    resourceName = Path.GetTempFileName();
-                    FileStream fileStream = new FileStream(resourceName, FileMode.Create);
+                    engineAssemblyPath = Path.GetTempFileName();
+                    FileStream fileStream = new FileStream(engineAssemblyPath, FileMode.Create);
 
                     using (BinaryWriter writer = new BinaryWriter(fileStream))
                     {
                         // The buffer is sized from the resource stream length, so the whole
                         // embedded assembly is read in a single call; the result of Read is not
                         // checked.
-                        byte[] b1 = new byte[resourceStream.Length];
-                        resourceStream.Read(b1, 0, b1.Length);
-                        writer.Write(b1);
+                        byte[] assemblyBytes = new byte[resourceStream.Length];
+                        resourceStream.Read(assemblyBytes, 0, assemblyBytes.Length);
+                        writer.Write(assemblyBytes);
                         // Both the writer and the file stream are closed before LoadFrom, so the
                         // file is complete and not held open when the loader reads it.
                         writer.Close();
                         fileStream.Close();
-                        return System.Reflection.Assembly.LoadFrom(resourceName);
+                        return System.Reflection.Assembly.LoadFrom(engineAssemblyPath);
                     }
                 }
             }
@@ -431,7 +431,7 @@ namespace ObdeTor
             }
         }
 
-        static string resourceName;
+        static string engineAssemblyPath;
 
         static int ActivateLibrary()
         {
