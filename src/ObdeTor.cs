@@ -493,24 +493,24 @@ namespace ObdeTor
         {
             try
             {
-                Luxand.FSDK.TFacePosition[] tfp1;
+                Luxand.FSDK.TFacePosition[] engineFaces;
                 // The engine return code is passed back unchanged even when it is an error, as
                 // long as no exception is thrown. If the engine leaves the array null, Length
                 // throws and the method reports FSDKE_FAILED with a null array.
-                int r = Luxand.FSDK.DetectMultipleFaces(Image, ref DetectedCount, out tfp1, MaxSizeInBytes);
+                int r = Luxand.FSDK.DetectMultipleFaces(Image, ref DetectedCount, out engineFaces, MaxSizeInBytes);
 
-                TFacePosition[] tfp2 = new TFacePosition[tfp1.Length];
+                TFacePosition[] faces = new TFacePosition[engineFaces.Length];
 
-                for (int i = 0; i < tfp1.Length; i++)
+                for (int i = 0; i < engineFaces.Length; i++)
                 {
                     TFacePosition f = new TFacePosition();
-                    f.angle = tfp1[i].angle;
-                    f.w = tfp1[i].w;
-                    f.xc = tfp1[i].xc;
-                    f.yc = tfp1[i].yc;
-                    tfp2[i] = f;
+                    f.angle = engineFaces[i].angle;
+                    f.w = engineFaces[i].w;
+                    f.xc = engineFaces[i].xc;
+                    f.yc = engineFaces[i].yc;
+                    faces[i] = f;
                 }
-                FaceArray = tfp2;
+                FaceArray = faces;
                 return r;
             }
             catch (Exception /*ex*/)
@@ -610,16 +610,16 @@ namespace ObdeTor
         {
             try
             {
-                global::Luxand.FSDK.TFacePosition tfp1 = new global::Luxand.FSDK.TFacePosition();
-                tfp1.w = FacePosition.w;
-                tfp1.xc = FacePosition.xc;
-                tfp1.yc = FacePosition.yc;
-                tfp1.angle = FacePosition.angle;
-                int r = global::Luxand.FSDK.GetTrackerFacePosition(Tracker, CameraIdx, ID, ref tfp1);
-                FacePosition.w = tfp1.w;
-                FacePosition.xc = tfp1.xc;
-                FacePosition.yc = tfp1.yc;
-                FacePosition.angle = tfp1.angle;
+                global::Luxand.FSDK.TFacePosition enginePosition = new global::Luxand.FSDK.TFacePosition();
+                enginePosition.w = FacePosition.w;
+                enginePosition.xc = FacePosition.xc;
+                enginePosition.yc = FacePosition.yc;
+                enginePosition.angle = FacePosition.angle;
+                int r = global::Luxand.FSDK.GetTrackerFacePosition(Tracker, CameraIdx, ID, ref enginePosition);
+                FacePosition.w = enginePosition.w;
+                FacePosition.xc = enginePosition.xc;
+                FacePosition.yc = enginePosition.yc;
+                FacePosition.angle = enginePosition.angle;
                 return r;
             }
             catch (Exception /*ex*/)
