@@ -197,13 +197,13 @@ namespace ObdeTor
                 }
             }
 
-            public Cam(ref String CameraName, global::ObdeTor.SDKCam.VideoFormatInfo VideoFormat)
+            public Cam(ref String CameraName, ObdeTor.SDKCam.VideoFormatInfo VideoFormat)
             {
                 try
                 {
                     // Only height, bits per pixel and width are copied into the engine format; any
                     // other engine field keeps its default.
-                    global::Luxand.FSDKCam.VideoFormatInfo vfi = new global::Luxand.FSDKCam.VideoFormatInfo();
+                    Luxand.FSDKCam.VideoFormatInfo vfi = new Luxand.FSDKCam.VideoFormatInfo();
                     vfi.Height = VideoFormat.Height;
                     vfi.BPP = VideoFormat.BPP;
                     vfi.Width = VideoFormat.Width;
@@ -214,7 +214,7 @@ namespace ObdeTor
                 }
             }
 
-            public Cam(global::ObdeTor.SDKCam.SDK_VIDEOCOMPRESSIONTYPE CompressionType, String URL, String Username, String Password,
+            public Cam(ObdeTor.SDKCam.SDK_VIDEOCOMPRESSIONTYPE CompressionType, String URL, String Username, String Password,
                int TimeoutSeconds)
             {
                 try
@@ -606,16 +606,16 @@ namespace ObdeTor
         /// The caller's position is copied in before the call and copied back after it, so on
         /// success the same object is updated in place.
         /// </summary>
-        public static int GetTrackerFacePosition(int Tracker, long CameraIdx, long ID, ref global::ObdeTor.SDK.TFacePosition FacePosition)
+        public static int GetTrackerFacePosition(int Tracker, long CameraIdx, long ID, ref ObdeTor.SDK.TFacePosition FacePosition)
         {
             try
             {
-                global::Luxand.FSDK.TFacePosition enginePosition = new global::Luxand.FSDK.TFacePosition();
+                Luxand.FSDK.TFacePosition enginePosition = new Luxand.FSDK.TFacePosition();
                 enginePosition.w = FacePosition.w;
                 enginePosition.xc = FacePosition.xc;
                 enginePosition.yc = FacePosition.yc;
                 enginePosition.angle = FacePosition.angle;
-                int r = global::Luxand.FSDK.GetTrackerFacePosition(Tracker, CameraIdx, ID, ref enginePosition);
+                int r = Luxand.FSDK.GetTrackerFacePosition(Tracker, CameraIdx, ID, ref enginePosition);
                 FacePosition.w = enginePosition.w;
                 FacePosition.xc = enginePosition.xc;
                 FacePosition.yc = enginePosition.yc;
@@ -908,11 +908,11 @@ namespace ObdeTor
         {
             try
             {
-                global::Luxand.FSDKCam.VideoFormatInfo[] formats;
+                Luxand.FSDKCam.VideoFormatInfo[] formats;
                 // If the engine leaves formats null, Length throws, and the failure path returns
                 // FSDKE_FAILED with a null list and a count of 0.
-                int r = global::Luxand.FSDKCam.GetVideoFormatList(ref CameraName, out formats, out VideoFormatCount);
-                ObdeTor.SDKCam.VideoFormatInfo[] list = new global::ObdeTor.SDKCam.VideoFormatInfo[formats.Length];
+                int r = Luxand.FSDKCam.GetVideoFormatList(ref CameraName, out formats, out VideoFormatCount);
+                ObdeTor.SDKCam.VideoFormatInfo[] list = new ObdeTor.SDKCam.VideoFormatInfo[formats.Length];
                 for (int i = 0; i < formats.Length; i++)
                 {
                     ObdeTor.SDKCam.VideoFormatInfo v = new SDKCam.VideoFormatInfo();
