@@ -377,9 +377,9 @@ namespace ObdeTor
             // fail to resolve the engine assembly.
             AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
             ActivateLibrary();
-            // Always returns 0, whatever the activation result. A failed activation surfaces later
+            // Always returns FSDKE_OK, whatever the activation result. A failed activation surfaces later
             // as error codes from engine calls, not here.
-            return 0;
+            return FSDKE_OK;
         }
 
         #endregion
