@@ -246,9 +246,9 @@ namespace ObdeTor
                 {
                     // If construction failed, the inner camera is null, and the resulting
                     // exception is caught below, giving null.
-                    Luxand.FSDK.CImage g = c.GrabFrame();
+                    Luxand.FSDK.CImage frame = c.GrabFrame();
                     // The returned image wraps the grabbed frame's engine image by its handle.
-                    return new CImage(g.ImageHandle);
+                    return new CImage(frame.ImageHandle);
                 }
                 catch (Exception /*ex*/)
                 {
