@@ -397,7 +397,8 @@ namespace ObdeTor
             {
                 if (new System.Reflection.AssemblyName(args.Name).Name != "FaceSDK")
                     return null;
-                // The engine is written to a temporary file once; later resolutions load that file.
+                // The engine is written to a temporary file once; after a complete write, later
+                // resolutions load that file, and a failed write is tried again.
                 if (engineAssemblyPath != null)
                     return System.Reflection.Assembly.LoadFrom(engineAssemblyPath);
 
@@ -406,8 +407,8 @@ namespace ObdeTor
                 {
                     // The path must stay valid after return because LoadFrom reads the assembly
                     // from that file.
-                    engineAssemblyPath = Path.GetTempFileName();
-                    FileStream fileStream = new FileStream(engineAssemblyPath, FileMode.Create);
+                    string tempPath = Path.GetTempFileName();
+                    FileStream fileStream = new FileStream(tempPath, FileMode.Create);
 
                     using (BinaryWriter writer = new BinaryWriter(fileStream))
                     {
@@ -421,6 +422,7 @@ namespace ObdeTor
                         // file is complete and not held open when the loader reads it.
                         writer.Close();
                         fileStream.Close();
+                        engineAssemblyPath = tempPath;
                         return System.Reflection.Assembly.LoadFrom(engineAssemblyPath);
                     }
                 }
